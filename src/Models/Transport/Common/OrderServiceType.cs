@@ -1,0 +1,8 @@
+namespace Plugin.App.Models.Transport.Common;
+
+public enum OrderServiceType
+{
+    Common,
+    DeliveryByCourier,
+    DeliveryByClient
+}
