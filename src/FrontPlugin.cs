@@ -1,4 +1,6 @@
 using LazyCache;
+using LazyCache.Providers;
+using Microsoft.Extensions.Caching.Memory;
 using Clients.General.HttpClient;
 using Clients.Keycloak;
 using Newtonsoft.Json;
@@ -35,8 +37,10 @@ public sealed class FrontPlugin : IFrontPlugin
         ILogger logger = new LoggerConfiguration()
             .WriteTo.Console(standardErrorFromLevel: LogEventLevel.Verbose)
             .CreateLogger();
+        // A cache of its own: CachingService() would share one process-wide cache among all plug-ins.
+        var cache = new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
         var configuration = new PluginConfigurationService(
-            new TerminalServiceClient(logger), new GeneralTerminalInfo(), new CachingService(), logger);
+            new TerminalServiceClient(logger), new GeneralTerminalInfo(), cache, logger);
         var authClient = new KeycloakAuthClient();
         var operations = PluginContext.Operations;
         var converter = new OrderConverter(operations);

@@ -9,7 +9,6 @@ using Clients.Orders.Interfaces;
 using Clients.Orders.Models;
 using Clients.OrgStructure.Models;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Serilog;
 
 namespace Clients.Keycloak
@@ -48,7 +47,7 @@ namespace Clients.Orders.Models
         public string Server { get; set; }
     }
 
-    public enum TransportError { None, ConnectionFailed, Timeout }
+    public enum TransportError { None, ConnectionFailed }
 
     public sealed class BulkUpsertResult
     {
@@ -90,28 +89,12 @@ namespace Clients.Orders.Client
                 }
 
                 var body = await response.Content.ReadAsStringAsync(cancellationToken);
-                return new BulkUpsertResult { ErrorCode = ReadErrorCode(body) ?? $"HTTP {(int)response.StatusCode}" };
+                return new BulkUpsertResult { ErrorCode = $"{(int)response.StatusCode} {body}" };
             }
             catch (HttpRequestException exception)
             {
                 _logger.Warning("Orders: {Url} unreachable: {Message}", url, exception.Message);
                 return new BulkUpsertResult { TransportError = TransportError.ConnectionFailed };
-            }
-            catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
-            {
-                return new BulkUpsertResult { TransportError = TransportError.Timeout };
-            }
-        }
-
-        private static string ReadErrorCode(string body)
-        {
-            try
-            {
-                return JObject.Parse(body).Value<string>("errorCode");
-            }
-            catch (JsonException)
-            {
-                return null;
             }
         }
     }

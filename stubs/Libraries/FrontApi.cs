@@ -10,9 +10,7 @@ using Resto.Front.Api.Data.Security;
 namespace Resto.Front.Api
 {
     /// <summary>What the front loads; it sets <see cref="PluginContext"/> first, and disposes it on unload.</summary>
-    public interface IFrontPlugin : IDisposable
-    {
-    }
+    public interface IFrontPlugin : IDisposable { }
 
     public static class PluginContext
     {
@@ -66,19 +64,12 @@ namespace Resto.Front.Api
 
 namespace Resto.Front.Api.Data.Common
 {
-    public sealed class EntityChangedEventArgs<T>(T entity)
-    {
-        public T Entity { get; } = entity;
-    }
+    public sealed class EntityChangedEventArgs<T>(T entity) { public T Entity { get; } = entity; }
 }
 
 namespace Resto.Front.Api.Data.Security
 {
-    public interface IUser
-    {
-        Guid Id { get; }
-        string Name { get; }
-    }
+    public interface IUser { Guid Id { get; } string Name { get; } }
 }
 
 namespace Resto.Front.Api.Data.Organization
@@ -93,56 +84,29 @@ namespace Resto.Front.Api.Data.Organization
         bool IsDefaultForServiceType { get; }
     }
 
-    public interface ITerminalsGroup
-    {
-        Guid Id { get; }
-    }
+    public interface ITerminalsGroup { Guid Id { get; } }
 
-    public interface ITable
-    {
-        Guid Id { get; }
-        int Number { get; }
-    }
+    public interface ITable { Guid Id { get; } int Number { get; } }
 }
 
 namespace Resto.Front.Api.Data.Payments
 {
-    public enum PaymentTypeKind { Cash, Card, Credit, External }
+    public enum PaymentTypeKind { Cash, Card }
 
-    public interface IPaymentType
-    {
-        Guid Id { get; }
-        string Name { get; }
-        PaymentTypeKind Kind { get; }
-    }
+    public interface IPaymentType { Guid Id { get; } string Name { get; } PaymentTypeKind Kind { get; } }
 
-    public interface IPaymentItem
-    {
-        IPaymentType Type { get; }
-        decimal Sum { get; }
-        bool IsPrepay { get; }
-    }
+    public interface IPaymentItem { IPaymentType Type { get; } decimal Sum { get; } bool IsPrepay { get; } }
 }
 
 namespace Resto.Front.Api.Data.Brd
 {
     public enum DeliveryStatus { Unconfirmed, New, Waiting, OnWay, Delivered, Closed, Cancelled }
 
-    public interface IClient
-    {
-        Guid Id { get; }
-    }
+    public interface IClient { Guid Id { get; } }
 
-    public interface ICity
-    {
-        string Name { get; }
-    }
+    public interface ICity { string Name { get; } }
 
-    public interface IStreet
-    {
-        string Name { get; }
-        ICity City { get; }
-    }
+    public interface IStreet { string Name { get; } ICity City { get; } }
 
     public interface IAddress
     {
@@ -158,62 +122,30 @@ namespace Resto.Front.Api.Data.Brd
         string AdditionalInfo { get; }
     }
 
-    public interface ICancelCause
-    {
-        string Name { get; }
-    }
+    public interface ICancelCause { string Name { get; } }
 }
 
 namespace Resto.Front.Api.Data.Orders
 {
     public enum OrderStatus { New, Bill, Closed, Deleted }
 
-    public enum OrderItemStatus { Added, CookingStarted, CookingCompleted, Served }
+    public enum OrderItemStatus { Added }
 
-    public interface IProduct
-    {
-        Guid Id { get; }
-        string Name { get; }
-        decimal Price { get; }
-    }
+    public interface IProduct { Guid Id { get; } string Name { get; } decimal Price { get; } }
 
-    public interface IDiscountType
-    {
-        Guid Id { get; }
-        string Name { get; }
-    }
+    public interface IDiscountType { Guid Id { get; } string Name { get; } }
 
-    public interface IOrderRootItem
-    {
-        Guid Id { get; }
-        OrderItemStatus Status { get; }
-    }
+    public interface IOrderRootItem { Guid Id { get; } OrderItemStatus Status { get; } }
 
-    public interface IOrderCookingItem : IOrderRootItem
-    {
-        decimal Amount { get; }
-    }
+    public interface IOrderCookingItem : IOrderRootItem { decimal Amount { get; } }
 
-    public interface IOrderProductItem : IOrderCookingItem
-    {
-        IProduct Product { get; }
-        decimal ResultSum { get; }
-    }
+    public interface IOrderProductItem : IOrderCookingItem { IProduct Product { get; } decimal ResultSum { get; } }
 
-    public interface IOrderCompoundItem : IOrderCookingItem
-    {
-    }
+    public interface IOrderCompoundItem : IOrderCookingItem { }
 
-    public interface IOrderServiceItem : IOrderRootItem
-    {
-    }
+    public interface IOrderServiceItem : IOrderRootItem { }
 
-    public interface IDiscount
-    {
-        IDiscountType DiscountType { get; }
-        IPaymentItem DiscountPaymentItem { get; }
-        bool IsSelectivelyApplied { get; }
-    }
+    public interface IDiscount { IDiscountType DiscountType { get; } IPaymentItem DiscountPaymentItem { get; } bool IsSelectivelyApplied { get; } }
 
     public interface IDiscountItem
     {

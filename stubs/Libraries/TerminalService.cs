@@ -26,7 +26,7 @@ namespace TerminalService.Sdk
     {
         private readonly string _directory = Environment.GetEnvironmentVariable("TERMINAL_SERVICE_DIR") ?? Directory.GetCurrentDirectory();
         private readonly ConcurrentDictionary<string, bool> _configurationFiles = new();
-        private readonly SemaphoreSlim _attributesLock = new(1);
+        private readonly object _attributesLock = new();
         private readonly ILogger _logger;
         private readonly FileSystemWatcher _watcher;
         private event Action<string> ConfigurationUpdated;
@@ -50,27 +50,22 @@ namespace TerminalService.Sdk
         public void SubscribeUpdateConfiguration<T>(Action<T> handler) =>
             ConfigurationUpdated += json => handler(JsonConvert.DeserializeObject<T>(json));
 
-        public async Task UpdateAttributesAsync(IEnumerable<KeyValuePair<string, string>> attributes, CancellationToken cancellationToken)
+        public Task UpdateAttributesAsync(IEnumerable<KeyValuePair<string, string>> attributes, CancellationToken cancellationToken)
         {
             var path = Path.Combine(_directory, "attributes.json");
-            await _attributesLock.WaitAsync(cancellationToken);
-            try
+            lock (_attributesLock)
             {
-                var stored = File.Exists(path)
-                    ? JsonConvert.DeserializeObject<Dictionary<string, string>>(await File.ReadAllTextAsync(path, cancellationToken))
-                    : [];
+                var stored = File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : [];
                 foreach (var (key, value) in attributes)
                 {
                     stored[key] = value;
                     _logger.Information("Terminal service: attribute {Key} = {Value}", key, value);
                 }
 
-                await File.WriteAllTextAsync(path, JsonConvert.SerializeObject(stored, Formatting.Indented), cancellationToken);
+                File.WriteAllText(path, JsonConvert.SerializeObject(stored, Formatting.Indented));
             }
-            finally
-            {
-                _attributesLock.Release();
-            }
+
+            return Task.CompletedTask;
         }
 
         /// <summary>A file caught half written is skipped; the write's next change event brings it whole.</summary>

@@ -1,6 +1,5 @@
 namespace Plugin.App.Models.Evo.CreateDelivery;
 
-/// <summary>The CreateDelivery task's JSON payload.</summary>
 public sealed record CreateDeliveryPayload(DeliveryOrderRequest Order);
 
 /// <summary>OrderServiceType is Common, DeliveryByCourier or DeliveryByClient.</summary>
@@ -48,7 +47,6 @@ public sealed record ItemRequest(Guid ProductId, decimal Amount, decimal? Price,
 
 public sealed record ComboRequest(Guid Id, string Name, decimal Amount, decimal Price);
 
-/// <summary>A payment or a tip.</summary>
 public sealed record PaymentRequest(Guid PaymentTypeId, decimal Sum, bool IsPrepay);
 
 public sealed record DeliveryPointRequest(AddressRequest Address, CoordinatesRequest Coordinates, string Comment);

@@ -6,7 +6,10 @@ public sealed class CreateDeliveryResponse
     public DeliveryOrderInfoResponse OrderInfo { get; set; }
 }
 
-public sealed class DeliveryOrderInfoResponse
+public sealed class DeliveryOrderInfoResponse : OrderInfoResponse;
+
+/// <summary>The created order, for both routes.</summary>
+public class OrderInfoResponse
 {
     public Guid Id { get; set; }
     public Guid PosId { get; set; }

@@ -2,7 +2,6 @@ using Plugin.App.Models.Evo.CreateDelivery;
 
 namespace Plugin.App.Models.Evo.CreateHall;
 
-/// <summary>The CreateHall task's JSON payload.</summary>
 public sealed record CreateHallPayload(HallOrderRequest Order, CreateOrderSettings CreateOrderSettings);
 
 public sealed record CreateOrderSettings(bool ServicePrint);

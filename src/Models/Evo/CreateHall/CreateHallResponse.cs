@@ -1,3 +1,5 @@
+using Plugin.App.Models.Evo.CreateDelivery;
+
 namespace Plugin.App.Models.Evo.CreateHall;
 
 public sealed class CreateHallResponse
@@ -6,12 +8,4 @@ public sealed class CreateHallResponse
     public HallOrderInfoResponse OrderInfo { get; set; }
 }
 
-public sealed class HallOrderInfoResponse
-{
-    public Guid Id { get; set; }
-    public Guid PosId { get; set; }
-    public string ExternalNumber { get; set; }
-    public string CreationStatus { get; set; }
-    public int Number { get; set; }
-    public decimal Sum { get; set; }
-}
+public sealed class HallOrderInfoResponse : OrderInfoResponse;

@@ -2,7 +2,6 @@ using Plugin.App.Models.Transport.Common;
 
 namespace Plugin.App.Models.Transport.CreateOrder;
 
-/// <summary>A delivery order to create on the front.</summary>
 public sealed class CreateOrderRequest(
     Guid id,
     string externalNumber,

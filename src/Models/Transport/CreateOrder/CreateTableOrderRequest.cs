@@ -1,6 +1,5 @@
 namespace Plugin.App.Models.Transport.CreateOrder;
 
-/// <summary>A table order to create on the front.</summary>
 public sealed class CreateTableOrderRequest(
     Guid externalId,
     string externalNumber,

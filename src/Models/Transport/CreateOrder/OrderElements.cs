@@ -9,12 +9,10 @@ public sealed record RegularCustomer(
     DateTime? Birthdate,
     bool ReceivesNotifications);
 
-/// <summary>Price is taken only when the request's prices are trusted.</summary>
 public sealed record OrderItem(Guid ProductId, decimal Amount, decimal? Price, string Comment);
 
 public sealed record Combo(Guid Id, string Name, decimal Amount, decimal Price);
 
-/// <summary>A payment or a tip.</summary>
 public sealed record Payment(Guid PaymentTypeId, decimal Sum, bool IsPrepay);
 
 public sealed record DeliveryPoint(Address Address, Coordinates Coordinates, string Comment);
