@@ -1,8 +1,8 @@
+using Clients.General.HttpClient;
+using Clients.Keycloak;
 using LazyCache;
 using LazyCache.Providers;
 using Microsoft.Extensions.Caching.Memory;
-using Clients.General.HttpClient;
-using Clients.Keycloak;
 using Newtonsoft.Json;
 using Plugin.App.Converters;
 using Plugin.App.Models.Evo.CreateDelivery;
