@@ -47,6 +47,7 @@ public class JobTests
         Assert.Equal("Lee", ((Client)order.Client).Surname);
         Assert.Equal(("Elm street, 12", 55.75), (order.Address.Line1, order.Latitude));
         Assert.Throws<NotSupportedException>(() => plugin.HandleTask("Nothing", taskId, "{}"));
+        Assert.Equal(1120m, (decimal)plugin.Task("CreateDelivery", x => (x["isTrustedPrices"], x["items"][0]["price"]) = (true, 525))["Sum"]);
     }
 
     [Fact]
