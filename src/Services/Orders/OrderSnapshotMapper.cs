@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using Resto.Front.Api.Data.Brd;
+using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
+using Resto.Front.Api.Data.Security;
 using Clients.Orders.Models;
 
 namespace Plugin.App.Services.Orders
@@ -75,7 +78,7 @@ namespace Plugin.App.Services.Orders
         private static string ResolveStatus(IOrder order, IDeliveryOrder delivery)
         {
             if (order.Status == OrderStatus.Deleted ||
-                delivery?.DeliveryStatus == Resto.Front.Api.Data.Brd.DeliveryStatus.Cancelled)
+                delivery?.DeliveryStatus == DeliveryStatus.Cancelled)
             {
                 return "cancelled";
             }
@@ -85,13 +88,13 @@ namespace Plugin.App.Services.Orders
                 return "closed";
             }
 
-            if (delivery?.DeliveryStatus == Resto.Front.Api.Data.Brd.DeliveryStatus.Delivered)
+            if (delivery?.DeliveryStatus == DeliveryStatus.Delivered)
             {
                 return "delivered";
             }
 
-            if (delivery?.DeliveryStatus == Resto.Front.Api.Data.Brd.DeliveryStatus.OnWay ||
-                delivery?.DeliveryStatus == Resto.Front.Api.Data.Brd.DeliveryStatus.Waiting)
+            if (delivery?.DeliveryStatus == DeliveryStatus.OnWay ||
+                delivery?.DeliveryStatus == DeliveryStatus.Waiting)
             {
                 return "sent";
             }
@@ -113,7 +116,7 @@ namespace Plugin.App.Services.Orders
             };
         }
 
-        private static EmployeeDto MapEmployee(Resto.Front.Api.Data.Security.IUser user)
+        private static EmployeeDto MapEmployee(IUser user)
         {
             if (user == null)
             {
@@ -170,8 +173,8 @@ namespace Plugin.App.Services.Orders
                     ? null
                     : new CoordinatesDto
                     {
-                        Latitude = delivery.Latitude == null ? (decimal?)null : (decimal)delivery.Latitude.Value,
-                        Longitude = delivery.Longitude == null ? (decimal?)null : (decimal)delivery.Longitude.Value
+                        Latitude = (decimal?)delivery.Latitude,
+                        Longitude = (decimal?)delivery.Longitude
                     }
             };
         }
@@ -234,7 +237,7 @@ namespace Plugin.App.Services.Orders
             };
         }
 
-        private static OrderTypeDto MapOrderType(Resto.Front.Api.Data.Organization.IOrderType orderType)
+        private static OrderTypeDto MapOrderType(IOrderType orderType)
         {
             if (orderType == null)
             {
@@ -278,11 +281,11 @@ namespace Plugin.App.Services.Orders
                     Amount = cookingItem.Amount,
                     Price = cookingItem.Amount > 0 && resultSum != null
                         ? resultSum / cookingItem.Amount
-                        : (decimal?)null,
+                        : null,
                     ResultSum = resultSum,
                     PositionId = item.Id.ToString("D"),
                     Comment = null,
-                    Product = MapProduct(item as IOrderProductItem)
+                    Product = MapProduct(productItem)
                 });
             }
 
