@@ -1,6 +1,7 @@
 using System;
 using Plugin.App.Converters;
 using Plugin.App.Models.Evo.CreateHall;
+using Plugin.App.Models.Transport.CreateOrder;
 using Plugin.App.Routes.CreateDelivery;
 using Serilog;
 
@@ -25,7 +26,7 @@ public sealed class CreateHallOrderProcessor
         _logger = logger;
     }
 
-    public CreateHallResponse Process(Plugin.App.Models.Transport.CreateOrder.CreateTableOrderRequest request)
+    public CreateHallResponse Process(CreateTableOrderRequest request)
     {
         if (request == null) { throw new ArgumentNullException(nameof(request)); }
 

@@ -3,6 +3,7 @@ using Clients.Keycloak;
 using Clients.OrgStructure.Client;
 using Clients.OrgStructure.Models;
 using Plugin.App.Models.Configs;
+using Plugin.Sdk.Services;
 using Serilog;
 
 namespace Plugin.App.Services.Orders;
@@ -16,7 +17,7 @@ public sealed class OrgStructurePlacementService
     private static readonly TimeSpan Lifetime = TimeSpan.FromMinutes(15);
 
     private readonly IKeycloakAuthClient _authClient;
-    private readonly Plugin.Sdk.Services.RemoteConfigurationService<PluginConfig> _configuration;
+    private readonly RemoteConfigurationService<PluginConfig> _configuration;
     private readonly ILogger _logger;
     /// <summary>
     /// One placement is cached regardless of group id, so within Lifetime every call returns it
@@ -26,7 +27,7 @@ public sealed class OrgStructurePlacementService
 
     public OrgStructurePlacementService(
         IKeycloakAuthClient authClient,
-        Plugin.Sdk.Services.RemoteConfigurationService<PluginConfig> configuration,
+        RemoteConfigurationService<PluginConfig> configuration,
         ILogger logger)
     {
         _authClient = authClient;

@@ -43,7 +43,7 @@ public sealed class PluginConfigurationService : RemoteConfigurationService<Plug
         }
         catch (Exception e)
         {
-            base.Logger?.Error($"Не удалось отправить атрибут Plugin.Configuration.Enabled. Ошибка: {e.Message}");
+            Logger?.Error($"Не удалось отправить атрибут Plugin.Configuration.Enabled. Ошибка: {e.Message}");
         }
     }
 
