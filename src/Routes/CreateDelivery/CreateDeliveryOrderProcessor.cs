@@ -5,13 +5,15 @@ using Plugin.App.Models.Evo.CreateDelivery;
 using Plugin.App.Models.Transport.Common;
 using Plugin.App.Models.Transport.CreateOrder;
 using Resto.Front.Api;
+using Resto.Front.Api.Data.Organization;
+using Resto.Front.Api.Data.Orders;
 using Serilog;
 
 namespace Plugin.App.Routes.CreateDelivery;
 
 /// <summary>
 /// Обработчик создания заказа доставки: преобразует <see cref="CreateOrderRequest"/>
-/// в <see cref="Resto.Front.Api.Data.Orders.IDeliveryOrder"/>.
+/// в <see cref="IDeliveryOrder"/>.
 /// </summary>
 public sealed class CreateDeliveryOrderProcessor
 {
@@ -77,7 +79,7 @@ public sealed class CreateDeliveryOrderProcessor
         };
     }
 
-    private Resto.Front.Api.Data.Organization.IOrderType ResolveOrderType(
+    private IOrderType ResolveOrderType(
         Guid? orderTypeId,
         OrderServiceType? serviceType)
     {
@@ -102,21 +104,21 @@ public sealed class CreateDeliveryOrderProcessor
         // the three listed throw.
         var frontServiceType = serviceType switch
         {
-            OrderServiceType.Common => Resto.Front.Api.Data.Organization.OrderServiceTypes.Common,
-            OrderServiceType.DeliveryByCourier => Resto.Front.Api.Data.Organization.OrderServiceTypes.DeliveryByCourier,
-            OrderServiceType.DeliveryByClient => Resto.Front.Api.Data.Organization.OrderServiceTypes.DeliveryByClient,
+            OrderServiceType.Common => OrderServiceTypes.Common,
+            OrderServiceType.DeliveryByCourier => OrderServiceTypes.DeliveryByCourier,
+            OrderServiceType.DeliveryByClient => OrderServiceTypes.DeliveryByClient,
             _ => throw new NotSupportedException($"Unsupported service type: {serviceType}")
         };
 
         // Among types of that service type, the one marked default comes first, since true sorts
         // above false when descending; otherwise the first listed is taken.
-        var orderTypes = _operationService.GetOrderTypes()
+        var serviceOrderType = _operationService.GetOrderTypes()
             .Where(x => x.OrderServiceType == frontServiceType)
             .OrderByDescending(x => x.IsDefaultForServiceType)
             .FirstOrDefault();
 
         // With no type for the service type, this throws rather than creating an order without
         // one.
-        return orderTypes ?? throw new InvalidOperationException($"Order type not found for service type: {serviceType}");
+        return serviceOrderType ?? throw new InvalidOperationException($"Order type not found for service type: {serviceType}");
     }
 }

@@ -5,7 +5,9 @@ using System.Reactive.Disposables;
 using System.Threading;
 using Clients.Orders.Models;
 using Plugin.App.Models.Configs;
+using Plugin.Sdk.Services;
 using Resto.Front.Api;
+using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Organization;
 using Resto.Front.Api.Data.Orders;
 using Serilog;
@@ -31,7 +33,7 @@ public sealed class OrdersSyncService : IDisposable
         public long Timestamp { get; }
     }
 
-    private readonly Plugin.Sdk.Services.RemoteConfigurationService<PluginConfig> _configuration;
+    private readonly RemoteConfigurationService<PluginConfig> _configuration;
     private readonly OrdersClientProvider _clientProvider;
     private readonly OrgStructurePlacementService _placementService;
     private readonly OrderSnapshotMapper _mapper;
@@ -47,7 +49,7 @@ public sealed class OrdersSyncService : IDisposable
     private bool _disposed;
 
     public OrdersSyncService(
-        Plugin.Sdk.Services.RemoteConfigurationService<PluginConfig> configuration,
+        RemoteConfigurationService<PluginConfig> configuration,
         OrdersClientProvider clientProvider,
         OrgStructurePlacementService placementService,
         OrderSnapshotMapper mapper,
@@ -101,10 +103,10 @@ public sealed class OrdersSyncService : IDisposable
     /// This fires for every order; the cast turns non-delivery orders into null, which TryEnqueue
     /// drops.
     /// </summary>
-    private void OnOrderChanged(Resto.Front.Api.Data.Common.EntityChangedEventArgs<IOrder> args)
+    private void OnOrderChanged(EntityChangedEventArgs<IOrder> args)
         => TryEnqueue(args.Entity as IDeliveryOrder);
 
-    private void OnDeliveryOrderChanged(Resto.Front.Api.Data.Common.EntityChangedEventArgs<IDeliveryOrder> args)
+    private void OnDeliveryOrderChanged(EntityChangedEventArgs<IDeliveryOrder> args)
         => TryEnqueue(args.Entity);
 
     /// <summary>
@@ -151,10 +153,9 @@ public sealed class OrdersSyncService : IDisposable
 
     private static bool IsSupportedOrderType(IOrder order)
     {
-        // Compares by enum name. A missing order type gives null and is rejected, as is Common.
-        var serviceType = order.OrderType?.OrderServiceType.ToString();
-        return serviceType is nameof(OrderServiceTypes.DeliveryByCourier)
-            or nameof(OrderServiceTypes.DeliveryByClient);
+        // A missing order type is rejected, as is Common.
+        return order.OrderType?.OrderServiceType is OrderServiceTypes.DeliveryByCourier
+            or OrderServiceTypes.DeliveryByClient;
     }
 
     /// <summary>
